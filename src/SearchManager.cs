@@ -127,7 +127,7 @@ namespace CmsSearch
 			}
 			catch
 			{
-				string error = string.Format(DatasourceError, searchData.SharepointServer, searchData.SharepointWorkspace);
+				string error = string.Format(DatasourceError, searchData.SharepointWorkspace, searchData.SharepointServer);
 				throw new System.Exception(error);
 			}
 		}
