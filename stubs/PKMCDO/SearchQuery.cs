@@ -24,7 +24,10 @@ namespace PKMCDO
 		/// </summary>
 		private static readonly Regex Token = new Regex("\\G\\s*(?:(\"(?:[^\"]|\"\")*\")|('(?:[^']|'')*')|(<>|!=|<=|>=|[=<>(),])|(\\w+))");
 
-		private static readonly string[] Operators = { "contains", "=", "<>", "!=", "<", ">", "<=", ">=", "like" };
+		/// <summary>
+		///		The operators of a comparison clause.
+		/// </summary>
+		private static readonly string[] Operators = { "=", "<>", "!=", "<", ">", "<=", ">=", "like" };
 
 		private List<string> m_tokens = new List<string>();
 		private int m_next;
@@ -181,18 +184,15 @@ namespace PKMCDO
 				return;
 			}
 
-			string clauseOperator = this.Accept("contains") ? "contains" : null;
+			bool contains = this.Accept("contains");
 			this.Expect("(");
 			string name = this.Quoted('"');
-			if (clauseOperator == null)
-			{
-				clauseOperator = this.Next();
-			}
-			else
+			string clauseOperator = contains ? "contains" : this.Next();
+			if (contains)
 			{
 				this.Expect(",");
 			}
-			if (Array.IndexOf(Operators, clauseOperator) < 0)
+			else if (Array.IndexOf(Operators, clauseOperator) < 0)
 			{
 				throw new FormatException("Unexpected operator: " + clauseOperator);
 			}
