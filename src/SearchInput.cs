@@ -228,27 +228,27 @@ namespace CmsSearch
 			// first query clause
 			if (this.m_SearchData.MetaPropertyClauses.GetLength(0) > 0)
 			{
-				this.MetaNameDropDown1.Items.FindByText(this.filterPropertyDefinitionName(this.m_SearchData.MetaPropertyClauses[0].PropertyName)).Selected = true;
+				this.MetaNameDropDown1.SelectedIndex = this.MetaNameDropDown1.Items.IndexOf(this.MetaNameDropDown1.Items.FindByText(this.filterPropertyDefinitionName(this.m_SearchData.MetaPropertyClauses[0].PropertyName)));
 				this.MetaOperatorDropDown1.Items[this.MetaOperatorDropDown1.SelectedIndex].Selected = false;
-				this.MetaOperatorDropDown1.Items.FindByText(this.m_SearchData.MetaPropertyClauses[0].ClauseOperator).Selected = true;
+				this.MetaOperatorDropDown1.SelectedIndex = this.MetaOperatorDropDown1.Items.IndexOf(this.MetaOperatorDropDown1.Items.FindByText(this.m_SearchData.MetaPropertyClauses[0].ClauseOperator));
 				this.MetaValueTextBox1.Text = this.m_SearchData.MetaPropertyClauses[0].PropertyValue;
 			}
 
 			// second query clause
 			if (this.m_SearchData.MetaPropertyClauses.GetLength(0) > 1)
 			{
-				this.MetaNameDropDown2.Items.FindByText(this.filterPropertyDefinitionName(this.m_SearchData.MetaPropertyClauses[1].PropertyName)).Selected = true;
+				this.MetaNameDropDown2.SelectedIndex = this.MetaNameDropDown2.Items.IndexOf(this.MetaNameDropDown2.Items.FindByText(this.filterPropertyDefinitionName(this.m_SearchData.MetaPropertyClauses[1].PropertyName)));
 				this.MetaOperatorDropDown2.Items[this.MetaOperatorDropDown2.SelectedIndex].Selected = false;
-				this.MetaOperatorDropDown2.Items.FindByText(this.m_SearchData.MetaPropertyClauses[1].ClauseOperator).Selected = true;
+				this.MetaOperatorDropDown2.SelectedIndex = this.MetaOperatorDropDown2.Items.IndexOf(this.MetaOperatorDropDown2.Items.FindByText(this.m_SearchData.MetaPropertyClauses[1].ClauseOperator));
 				this.MetaValueTextBox2.Text = this.m_SearchData.MetaPropertyClauses[1].PropertyValue;
 			}
 
 			// third query clause
 			if (this.m_SearchData.MetaPropertyClauses.GetLength(0) > 2)
 			{
-				this.MetaNameDropDown3.Items.FindByText(this.filterPropertyDefinitionName(this.m_SearchData.MetaPropertyClauses[2].PropertyName)).Selected = true;
+				this.MetaNameDropDown3.SelectedIndex = this.MetaNameDropDown3.Items.IndexOf(this.MetaNameDropDown3.Items.FindByText(this.filterPropertyDefinitionName(this.m_SearchData.MetaPropertyClauses[2].PropertyName)));
 				this.MetaOperatorDropDown3.Items[this.MetaOperatorDropDown3.SelectedIndex].Selected = false;
-				this.MetaOperatorDropDown3.Items.FindByText(this.m_SearchData.MetaPropertyClauses[2].ClauseOperator).Selected = true;
+				this.MetaOperatorDropDown3.SelectedIndex = this.MetaOperatorDropDown3.Items.IndexOf(this.MetaOperatorDropDown3.Items.FindByText(this.m_SearchData.MetaPropertyClauses[2].ClauseOperator));
 				this.MetaValueTextBox3.Text = this.m_SearchData.MetaPropertyClauses[2].PropertyValue;
 			}
 		}
