@@ -133,7 +133,7 @@ namespace CmsSearch
 			this.SearchResultsGrid.PageSize = Convert.ToInt32(ResultsPerPageDropDown.SelectedItem.Text);
 
 			// persist new ResultsPerPage value using cookies in UI
-			if (Response.Cookies[ResultsPerPageCookieName] == null)
+			if (Array.IndexOf(Response.Cookies.AllKeys, ResultsPerPageCookieName) < 0)
 			{
 				HttpCookie cookie = new HttpCookie(ResultsPerPageCookieName);
 				cookie.Value = ResultsPerPageDropDown.SelectedItem.Text;
