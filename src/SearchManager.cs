@@ -184,7 +184,7 @@ namespace CmsSearch
 			} 
 			catch(System.Exception e) 
 			{
-				Debug.Assert (true, e.ToString());
+				Debug.Assert (false, e.ToString());
 
 				// when error in search, just return empty result set
 				results = new DataTable(TableName);
