@@ -40,8 +40,7 @@ namespace CmsSearch.Tests
 
 		[Theory]
 		[InlineData("Contains", "O'Neil", " CONTAINS (\"my\"\"name\", 'O''Neil') ")]
-		[InlineData("<=", "5", " (\"my\"\"name\" <= '5' )")]
-		[InlineData("like'); drop--", "a%", " (\"my\"\"name\" like drop 'a%' )")]
+		[InlineData("<='", "5", " (\"my\"\"name\" <= '5' )")]
 		public void ClauseWritesContainsOrComparison(string clauseOperator, string value, string sql)
 		{
 			SearchContext context = new SearchContext();

@@ -18,6 +18,9 @@ namespace CmsSearch.Tests
 		private Process m_server;
 		private HttpClient m_client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false, UseCookies = false });
 
+		/// <summary>
+		///		Starts serve.sh and waits until it answers.
+		/// </summary>
 		public SiteFixture()
 		{
 			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
@@ -92,6 +95,9 @@ namespace CmsSearch.Tests
 			return response.Content.ReadAsStringAsync().Result;
 		}
 
+		/// <summary>
+		///		Stops serve.sh, which stops both servers.
+		/// </summary>
 		public void Dispose()
 		{
 			Process.Start("kill", this.m_server.Id.ToString()).WaitForExit();

@@ -13,6 +13,9 @@ namespace CmsSearch.Tests
 	{
 		private string m_root = Path.Combine(Path.GetTempPath(), "cmssearch-" + Guid.NewGuid().ToString("N"));
 
+		/// <summary>
+		///		Writes the documents and sets SHAREPOINT_ROOT.
+		/// </summary>
 		public WorkspaceFixture()
 		{
 			string folder = Path.Combine(this.m_root, "localhost", "Docs");
@@ -26,11 +29,17 @@ namespace CmsSearch.Tests
 			Environment.SetEnvironmentVariable("SHAREPOINT_ROOT", this.m_root);
 		}
 
+		/// <summary>
+		///		Writes one document with its title, author and text.
+		/// </summary>
 		private static void Write(string file, string title, string author, string text)
 		{
 			File.WriteAllText(file, string.Format("<html><head><title>{0}</title><meta name=\"Author\" content=\"{1}\"></head><body>{2}</body></html>", title, author, text));
 		}
 
+		/// <summary>
+		///		Deletes the workspace.
+		/// </summary>
 		public void Dispose()
 		{
 			Directory.Delete(this.m_root, true);
