@@ -112,9 +112,9 @@ namespace CmsSearch
 				// update the labels
 				PageStatusLabel.Text = string.Format ("{0} of {1}", (this.SearchResultsGrid.CurrentPageIndex +1).ToString(), this.SearchResultsGrid.PageCount);
 
-				int currentPageIndex = this.SearchResultsGrid.PageSize * this.SearchResultsGrid.CurrentPageIndex;
-				int lastPageIndex = Math.Min(currentPageIndex + this.SearchResultsGrid.PageSize, results.Rows.Count);
-				ResultsShownLabel.Text = String.Format ("{0} - {1} of {2}", (currentPageIndex + 1), lastPageIndex, results.Rows.Count);
+				int firstResultIndex = this.SearchResultsGrid.PageSize * this.SearchResultsGrid.CurrentPageIndex;
+				int endResultIndex = Math.Min(firstResultIndex + this.SearchResultsGrid.PageSize, results.Rows.Count);
+				ResultsShownLabel.Text = String.Format ("{0} - {1} of {2}", (firstResultIndex + 1), endResultIndex, results.Rows.Count);
 			} 
 			else
 			{
