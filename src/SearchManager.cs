@@ -21,7 +21,7 @@ namespace CmsSearch
 		/// <summary>
 		///		Search argument contains a <see cref="CmsSearch.SearchManager"/> SharepointServer or SharepointWorkspace that was empty.
 		///	</summary>
-		private const string ArgumentException = "searchData must contain SharepointServer and SharepointWorkspace.";
+		private const string ArgumentError = "searchData must contain SharepointServer and SharepointWorkspace.";
 
 		/// <summary>
 		/// Data source workspace was not successfully opened.
@@ -113,7 +113,7 @@ namespace CmsSearch
 
 			if (searchData.SharepointServer.Length == 0 || searchData.SharepointWorkspace.Length == 0) 
 			{
-				throw new ArgumentException(ArgumentException);
+				throw new ArgumentException(ArgumentError);
 			}
 
 			// call KnowledgeWorkspace to get PropertyDefinition
@@ -150,7 +150,7 @@ namespace CmsSearch
 
 			if (searchData.SharepointServer.Length == 0 || searchData.SharepointWorkspace.Length == 0) 
 			{
-				throw new ArgumentException(ArgumentException);
+				throw new ArgumentException(ArgumentError);
 			}
 
 			DataTable results;
