@@ -5,9 +5,7 @@ namespace CmsSearch
 	using System.Data.OleDb;
 	using System.Text;
 	using System.Diagnostics;
-	using CmsSearch;
 	using PKMCDO;
-	using System.Security;
 
 	/// <summary>
 	///		Responsible for searching the results.
