@@ -8,6 +8,9 @@ namespace CmsSearch.Tests
 	[Collection("Workspace")]
 	public class SearchManagerTests
 	{
+		/// <summary>
+		///		Returns criteria with the given server, workspace and search text.
+		/// </summary>
 		private static SearchContext Criteria(string server, string workspace, string searchText)
 		{
 			SearchContext context = new SearchContext();

@@ -26,11 +26,17 @@ namespace CmsSearch.Tests
 			this.m_site = site;
 		}
 
+		/// <summary>
+		///		Returns the documents that a results page lists, in its order.
+		/// </summary>
 		private static string[] Hrefs(string page)
 		{
 			return Regex.Matches(page, "<td>http://localhost/Docs/([^<]*)</td>").Cast<Match>().Select(match => match.Groups[1].Value).ToArray();
 		}
 
+		/// <summary>
+		///		Opens the search page and posts the link that shows the advanced panel.
+		/// </summary>
 		private string ShowAdvanced()
 		{
 			return this.m_site.Read("Search.aspx", this.m_site.Read("Search.aspx"), "__EVENTTARGET", Toggle);
@@ -121,6 +127,7 @@ namespace CmsSearch.Tests
 
 			page = this.m_site.Read(ResultsUrl, page, "__EVENTTARGET", next);
 
+			Assert.Contains(">11 - 12 of 12<", page);
 			Assert.Contains(">2 of 2<", page);
 			Assert.Equal(new[] { "page02.htm", "page01.htm" }, Hrefs(page));
 		}
